@@ -75,7 +75,6 @@ namespace Snake.Tests
             public int ExitCode()
             {
                 Assert.True(process.WaitForExit(Wait), "the game did not exit");
-                process.WaitForExit();
                 return process.ExitCode;
             }
 
