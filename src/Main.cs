@@ -120,13 +120,14 @@ namespace Snake
                 Console.WriteLine("-> Son score : " + score + " points !");
                 Console.SetCursorPosition(nourriture.PositionX, nourriture.PositionY);
                 Console.Write(laBouf);
-                // Builds the starting snake of four cells at x 10 to 13, leaving position at 14,
-                // one step ahead of the head.
+                // Builds the starting snake of four cells at x 10 to 13, leaving position on the
+                // head at 13.
                 for (int i = 0; i <= compteur; i++)
                 {
                     serpent.Add(position.Clone());
                     position.PositionX += vitesse.PositionX;
                 }
+                position.PositionX -= vitesse.PositionX;
 
                 while (true)
                 {
@@ -261,7 +262,7 @@ namespace Snake
                     {
                         line = sr.ReadLine();
                         //Continue to read until you reach end of file
-                        memoire += (line + " \n");
+                        if (line != null) memoire += (line + "\n");
                     }
                     while (line != null);
                     memoire += text;
