@@ -50,8 +50,8 @@ namespace Snake.Tests
                 });
             }
 
-            /// <summary>Waits for the text to appear after what earlier waits found.</summary>
-            public void WaitFor(string text)
+            /// <summary>Waits for the text to appear after what earlier waits found, and returns what came between.</summary>
+            public string WaitFor(string text)
             {
                 var clock = Stopwatch.StartNew();
                 while (clock.Elapsed < Wait)
@@ -59,11 +59,17 @@ namespace Snake.Tests
                     lock (screen)
                     {
                         int at = screen.ToString().IndexOf(text, seen, StringComparison.Ordinal);
-                        if (at >= 0) { seen = at + text.Length; return; }
+                        if (at >= 0)
+                        {
+                            string between = screen.ToString(seen, at - seen);
+                            seen = at + text.Length;
+                            return between;
+                        }
                     }
                     Thread.Sleep(100);
                 }
                 lock (screen) Assert.Fail("\"" + text + "\" never shown; screen:\n" + screen);
+                return null;
             }
 
             public void Type(string keys)
@@ -92,8 +98,11 @@ namespace Snake.Tests
             game.WaitFor("Definir le nom du Joueur");
             game.Type("Alice\r" + Down + Down + Right);
             game.WaitFor("-> Son score : 1 points !");
-            game.WaitFor("Felicitation Alice tu as obtenue 1 points !");
-            Assert.Contains("Alice a réaliser un score de 1 points !", File.ReadAllText(game.ScoreFile, Encoding.UTF8));
+            // The next food is placed at random and may lie ahead on the same row, so read the final score.
+            game.WaitFor("Felicitation Alice tu as obtenue ");
+            string points = game.WaitFor(" points !");
+            Assert.True(int.Parse(points) >= 1, points);
+            Assert.Contains("Alice a réaliser un score de " + points + " points !", File.ReadAllText(game.ScoreFile, Encoding.UTF8));
             game.Type("q");
             game.WaitFor("MERCI d'avoir joué");
             Assert.Equal(0, game.ExitCode());
