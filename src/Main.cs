@@ -283,7 +283,7 @@ namespace Snake
                 try
                 {
                     StreamWriter sw = new StreamWriter(emplacementDuFichier);
-                    sw.WriteLine(@text);
+                    sw.WriteLine(text);
                     sw.Close();
                 }
                 catch (Exception e)
